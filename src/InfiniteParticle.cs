@@ -1,0 +1,120 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using Landfall.TABS;
+using Landfall.TABS.GameMode;
+
+namespace OBNETO
+{
+    /// <summary>
+    /// A black tapered beam from this object to the owner's target. It drains a tenth of max health
+    /// per second, or half of max per second against units whose health was infinite.
+    /// </summary>
+    public class InfiniteParticle : MonoBehaviour
+    {
+        public LineRenderer LineRenderer;
+
+        public Unit Target;
+
+        public Unit me;
+
+        public bool alreadydead;
+
+        private void Awake()
+        {
+            this.LineRenderer = base.gameObject.AddComponent<LineRenderer>();
+            this.LineRenderer.material = new Material(Shader.Find("Sprites/Default"));
+            for (int i = 0; i < this.LineRenderer.materials.Length; i++)
+            {
+                this.LineRenderer.materials[i] = GarySetups.Fastmat(Color.black, false);
+            }
+            this.LineRenderer.startColor = Color.black;
+            this.LineRenderer.endColor = Color.black;
+            this.LineRenderer.startWidth = 0f;
+            this.LineRenderer.endWidth = 0.8f;
+            this.LineRenderer.positionCount = 2;
+        }
+
+        public IEnumerator StartShoot()
+        {
+            base.StartCoroutine(this.loop());
+            yield return null;
+            yield break;
+        }
+
+        /// <summary>
+        /// After 0.3 seconds the upward drift stops. Every 2 seconds after that, the target is
+        /// switched to the owner's current live target.
+        /// </summary>
+        private IEnumerator loop()
+        {
+            yield return new WaitForSeconds(0.3f);
+            this.GetComponent<Rigidbody>().velocity = Vector3.zero;
+            yield return new WaitForSeconds(1.7f);
+            bool flag = this.me.data.targetData != null;
+            if (flag)
+            {
+                bool flag2 = !this.me.data.targetData.Dead;
+                if (flag2)
+                {
+                    this.Target = this.me.data.targetData.unit;
+                }
+            }
+            base.StartCoroutine(this.loop());
+            yield break;
+        }
+
+        private void Update()
+        {
+            bool flag = this.Target == null;
+            if (flag)
+            {
+                this.LineRenderer.SetPosition(1, base.transform.position);
+            }
+            else
+            {
+                this.LineRenderer.GetPosition(0);
+                this.LineRenderer.SetPosition(0, base.transform.position);
+                this.LineRenderer.GetPosition(1);
+                this.LineRenderer.SetPosition(1, this.Target.data.head.position);
+                // Infinite health gets reset to 1000 and switches on the faster drain for good.
+                // For example, with max 1000 the target loses 500 per second instead of 100.
+                bool flag2 = this.Target.data.health == float.PositiveInfinity;
+                if (flag2)
+                {
+                    this.Target.data.health = 1000f;
+                    this.ismad = true;
+                }
+                this.Target.data.health = ((!this.ismad) ? (this.Target.data.health - this.Target.data.maxHealth / 10f * Time.deltaTime) : (this.Target.data.health - this.Target.data.maxHealth / 2f * Time.deltaTime));
+                // While the target stays at zero or below, this branch runs every frame and fires
+                // the owner's melee swing event each time.
+                bool flag3 = this.Target.data.health <= 0f;
+                if (flag3)
+                {
+                    GameModeService service = ServiceLocator.GetService<GameModeService>();
+                    bool flag4;
+                    if (service == null)
+                    {
+                        flag4 = false;
+                    }
+                    else
+                    {
+                        bool? flag5 = service.CurrentGameMode?.CurtainController?.AreCurtainsClosed;
+                        bool flag6 = false;
+                        // The swing only fires when the curtains are reported open; a null service
+                        // or a null controller counts as closed.
+                        flag4 = (flag5.GetValueOrDefault() == flag6 && flag5 != null);
+                    }
+                    bool flag7 = flag4;
+                    if (flag7)
+                    {
+                        // The owner needs a right-hand melee weapon, or this line throws.
+                        this.me.data.weaponHandler.rightWeapon.GetComponent<MeleeWeapon>().swingEvent.Invoke();
+                    }
+                }
+            }
+        }
+
+        private bool ismad = false;
+    }
+}
