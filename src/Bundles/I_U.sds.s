@@ -1,0 +1,1 @@
+Assets/move_RandomAbility.prefab: Landfall.TABS.SpecialAbility, BoxCollider, MeshFilter

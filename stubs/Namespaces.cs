@@ -1,0 +1,22 @@
+// Placeholders for namespaces that the plug-in imports but takes nothing from: `using` needs them to exist.
+namespace BepInEx.Configuration { internal sealed class Placeholder { } }
+namespace BitCode.Debug { internal sealed class Placeholder { } }
+namespace BitCode.Debug.Commands { internal sealed class Placeholder { } }
+namespace BitCode.Handlers.SoundBankHandler { internal sealed class Placeholder { } }
+namespace Landfall.Modding { internal sealed class Placeholder { } }
+namespace Landfall.Network { internal sealed class Placeholder { } }
+namespace Landfall.TABS.AI.Actions { internal sealed class Placeholder { } }
+namespace Landfall.TABS.AI.Components { internal sealed class Placeholder { } }
+namespace Landfall.TABS.AI.Movement { internal sealed class Placeholder { } }
+namespace Landfall.TABS.GameManagement { internal sealed class Placeholder { } }
+namespace Landfall.TABS.GameplayEvents { internal sealed class Placeholder { } }
+namespace Landfall.TABS.GameState { internal sealed class Placeholder { } }
+namespace Landfall.TABS.Input { internal sealed class Placeholder { } }
+namespace Landfall.TABS.Multiplayer { internal sealed class Placeholder { } }
+namespace MonoMod.RuntimeDetour { internal sealed class Placeholder { } }
+namespace SLMAcore { internal sealed class Placeholder { } }
+namespace TABS.Stats { internal sealed class Placeholder { } }
+namespace TABSAudio { internal sealed class Placeholder { } }
+namespace UnityEngine.Playables { internal sealed class Placeholder { } }
+namespace Valve.Newtonsoft.Json { internal sealed class Placeholder { } }
+namespace Valve.Newtonsoft.Json.Linq { internal sealed class Placeholder { } }
