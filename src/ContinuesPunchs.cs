@@ -91,7 +91,7 @@ namespace OBNETO
         }
         private void StopSound()
         {
-            try { Destroy(gameObject.GetComponent<AudioClip>()); }
+            try { Destroy(gameObject.GetComponent<AudioSource>()); }
             catch (System.SystemException e) { }
         }
 

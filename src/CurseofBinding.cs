@@ -87,9 +87,9 @@ namespace OBNETO
 						}
 					}
 					// The cursed unit is already marked Dead above, so this count covers the other
-					// units on its team. At one or fewer left alive, the other team is declared
+					// units on its team. With none of them left alive, the other team is declared
 					// the winner.
-					bool flag9 = num <= 1;
+					bool flag9 = num == 0;
 					if (flag9)
 					{
 						service.CurrentGameMode.OnWinnerDecided((Landfall.TABS.Team)1, "Not Even Close");
@@ -120,7 +120,7 @@ namespace OBNETO
 							num2++;
 						}
 					}
-					bool flag14 = num2 <= 1;
+					bool flag14 = num2 == 0;
 					if (flag14)
 					{
 						service.CurrentGameMode.OnWinnerDecided((Landfall.TABS.Team)0, "Not Even Close");

@@ -9,7 +9,7 @@ namespace OBNETO
 	/// </summary>
 	public class HighlightColor : MonoBehaviour
 	{
-		private void Awake()
+		private void Start()
 		{
 			base.GetComponent<Unit>().SetHighlight(this.color);
 		}

@@ -130,8 +130,6 @@ namespace OBNETO
                     catch (Exception) { }
                 }
             }
-            // DamageQue is never cleared, so everyone queued takes damage again on every time
-            // stop.
             foreach (Unit unit in this.DamageQue)
             {
                 bool flag3 = unit != null;
@@ -143,6 +141,7 @@ namespace OBNETO
                     unit.data.mainRig.AddForce(unit.data.mainRig.transform.forward * -30f, ForceMode.Impulse);
                 }
             }
+            this.DamageQue.Clear();
             yield break;
         }
     }

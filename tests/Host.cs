@@ -6,6 +6,8 @@ using System.Reflection;
 using BepInEx.Bootstrap;
 using DM;
 using Landfall.TABS;
+using Landfall.TABS.GameMode;
+using TFBGames;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -46,6 +48,16 @@ namespace OBNETO.Tests
 
         internal static Unit Spawn(string name, Team team, float x = 0, float z = 0) =>
             Blueprint(name).Spawn(new Vector3(x, 0, z), Quaternion.identity, team);
+
+        internal static BaseGameMode Mode => ServiceLocator.GetService<GameModeService>().CurrentGameMode;
+
+        internal static Color Highlight(Unit unit) => Field<Highlighter>(unit, "m_highlighter").color;
+
+        internal static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f) =>
+            Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, was {actual}");
+
+        internal static void Attack(Unit attacker, Unit target) =>
+            attacker.data.weaponHandler.Attack(target.data.mainRig.transform.position, target.data.mainRig, Vector3.up, WeaponHandler.ForceWeapon.Right);
 
         internal static T Field<T>(object instance, string name) =>
             (T)instance.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(instance);
