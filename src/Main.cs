@@ -283,14 +283,13 @@ namespace OBNETO
         {
             GameObject ability = CreateNewAb(UnitRig.GearType.Ability4, "Immortality", new DatabaseID(-1, 802699326));
             ability.AddComponent<GoToBodyPart>().targetPart = GoToBodyPart.TargetPart.Head;
-            // Only "Immortality" turns its component on. "UnAttackable" gets an Immortality
-            // component left in its default state, yet the Die prefix still finds it, because it
-            // checks only that the component is present.
+            // Only "Immortality" gets an Immortality component. "UnAttackable" gets the
+            // Unattackable marker that DontAttackGary looks for.
             ability.AddComponent<Immortality>().SetEnabled(true);
             Unkillable = ability;
             GameObject ability2 = CreateNewAb(UnitRig.GearType.Ability4, "UnAttackable", new DatabaseID(-1, 27272230));
             ability2.AddComponent<GoToBodyPart>().targetPart = GoToBodyPart.TargetPart.Head;
-            ability2.AddComponent<Immortality>();
+            ability2.AddComponent<Unattackable>();
             UnAttackableglobal = ability2;
 
             Dictionary<DatabaseID, UnityEngine.Object> DictEntities = (Dictionary<DatabaseID, UnityEngine.Object>)typeof(AssetLoader).GetField("m_nonStreamableAssets", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ContentDatabase.Instance().AssetLoader);
