@@ -35,8 +35,7 @@ namespace OBNETO
 				GameObject Jotaro = UnityEngine.Object.Instantiate(Loader.UnlockJotaroKujo);
 				Jotaro.transform.position = new Vector3(33.4197F, 62.4325F, 137.4187F);
 				Jotaro.transform.localScale = new Vector3(6, 6, 6);
-				// Rotates this listener's transform, not the spawned object.
-				this.transform.localRotation = new Quaternion(0.4323f, -0.5602f, -0.5572f, -0.4346f);
+				Jotaro.transform.localRotation = new Quaternion(0.4323f, -0.5602f, -0.5572f, -0.4346f);
 			}
 			if (SceneManager.GetActiveScene().name == "00_Lvl2_Halloween_VC")
             {
