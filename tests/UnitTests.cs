@@ -64,6 +64,7 @@ namespace OBNETO.Tests
             Assert.Same(chest, sphere.OwnerUnit);
             var material = sphere.GetComponent<MeshRenderer>().material;
             Assert.Contains(material.color, new[] { Color.green, Color.cyan, Color.magenta });
+            Assert.True(material.IsKeywordEnabled("__EMISSION"));
             Assert.Equal(material.color * 25f, material.GetColor("_EmissionColor"));
             float before = Vector3.Distance(sphere.transform.position, enemy.data.head.position);
             EngineLoop.Run(0.5f);
