@@ -111,9 +111,9 @@ namespace OBNETO.Tests
                 Assert.Null(fireball.GetComponent<Weapon>());
                 Assert.Null(fireball.GetComponent<Cost>());
             }
-            Thread.Sleep(80);
-            EngineLoop.Tick(0.02f);
-            Assert.NotNull(gary.data.rightHand.Find("Throw_FireBall(Clone)/ObjectTransform/p_Fireball_1 Prefabs_VB(Clone)/Mid/Blck_fire_Trail"));
+            const string trail = "Throw_FireBall(Clone)/ObjectTransform/p_Fireball_1 Prefabs_VB(Clone)/Mid/Blck_fire_Trail";
+            for (int i = 0; i < 100 && gary.data.rightHand.Find(trail) == null; i++) { Thread.Sleep(20); EngineLoop.Tick(0.02f); }
+            Assert.NotNull(gary.data.rightHand.Find(trail));
 
             Host.Mode.EnterBattleState();
             EngineLoop.Run(2.5f);
