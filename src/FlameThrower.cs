@@ -37,13 +37,12 @@ namespace OBNETO
 
 		private void Update()
 		{
-			// Update swaps the mode every frame: in Stop it activates and burns down More,
-			// otherwise it calls Stop. While More is above zero, the two states therefore take
-			// turns frame by frame.
-			bool flag = this.More >= 0f && this.CurrentMode == FlameThrower.Modes.Stop;
+			// While More is above zero the flame is activated once and burns More down every
+			// frame; once it runs out, the flame is stopped once.
+			bool flag = this.More > 0f;
 			if (flag)
 			{
-				this.SetActive();
+				if (this.CurrentMode == FlameThrower.Modes.Stop) this.SetActive();
 				this.More -= Time.deltaTime;
 				foreach (ParticleSystem particleSystem in base.gameObject.GetComponentsInChildren<ParticleSystem>())
 				{
@@ -54,7 +53,7 @@ namespace OBNETO
 					}
 				}
 			}
-			else
+			else if (this.CurrentMode == FlameThrower.Modes.Active)
 			{
 				this.Stop();
 			}

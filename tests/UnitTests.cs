@@ -22,6 +22,7 @@ namespace OBNETO.Tests
             var deforester = Host.Spawn("Deforester", Team.Red);
             var enemy = Host.Spawn(Knight, Team.Blue, 0, 5);
             EngineLoop.Tick(0.02f);
+            EngineLoop.Tick(0.02f);
 
             var flame = deforester.GetComponentInChildren<FlameThrower>();
             var fire = flame.GetComponentsInChildren<ParticleSystem>().Single(p => p.name == "Fire (1)");
@@ -37,10 +38,12 @@ namespace OBNETO.Tests
             EngineLoop.Tick(0.02f);
             EngineLoop.Tick(0.02f);
             Assert.True(fire.isPlaying);
-            Assert.Equal((1, 1), (activated, disabled));
+            Assert.Equal((1, 0), (activated, disabled));
+            Assert.Equal(4.96f, flame.More, 3);
             EngineLoop.Run(11f);
-            Assert.True(flame.More < 0);
+            Assert.True(flame.More <= 0);
             Assert.False(fire.isPlaying);
+            Assert.Equal((1, 1), (activated, disabled));
         }
 
         [Fact]
