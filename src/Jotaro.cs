@@ -93,10 +93,9 @@ namespace OBNETO
 
         private IEnumerator StopTime()
         {
-            // Only one saved multiplier pair exists, so after the loop it holds the last unit's
-            // values, and every unit is restored to those.
-            float oldfloat = 1f;
-            float oldfloat2 = 1f;
+            // Each unit's own multipliers are saved, so each gets its own values back.
+            Dictionary<Unit, float> oldfloat = new Dictionary<Unit, float>();
+            Dictionary<Unit, float> oldfloat2 = new Dictionary<Unit, float>();
             this.IstimeStoped = true;
             foreach (Unit unit in UnityEngine.Object.FindObjectsOfType<Unit>())
             {
@@ -106,9 +105,9 @@ namespace OBNETO
                     unit.FreezeBody();
                     try
                     {
-                        oldfloat = unit.GetComponentInChildren<StepHandler>().multiplier;
+                        oldfloat[unit] = unit.GetComponentInChildren<StepHandler>().multiplier;
                         unit.GetComponentInChildren<StepHandler>().multiplier = 0f;
-                        oldfloat2 = unit.GetComponentInChildren<AnimationHandler>().multiplier;
+                        oldfloat2[unit] = unit.GetComponentInChildren<AnimationHandler>().multiplier;
                         unit.GetComponentInChildren<AnimationHandler>().multiplier = 0f;
                     }
                     catch (Exception) { }
@@ -124,8 +123,8 @@ namespace OBNETO
                     try
                     {
                         unit.UnfreezeBody();
-                        unit.GetComponentInChildren<AnimationHandler>().multiplier = oldfloat2;
-                        unit.GetComponentInChildren<StepHandler>().multiplier = oldfloat;
+                        unit.GetComponentInChildren<AnimationHandler>().multiplier = oldfloat2[unit];
+                        unit.GetComponentInChildren<StepHandler>().multiplier = oldfloat[unit];
                     }
                     catch (Exception) { }
                 }

@@ -176,6 +176,8 @@ namespace OBNETO.Tests
             Assert.Contains(Loader.JKHat, bp.m_props);
             var jotaro = Host.Spawn("Jotaro Kujo", Team.Red);
             var enemy = Host.Spawn(Knight, Team.Blue, 0, 20);
+            var slow = Host.Spawn(Knight, Team.Blue, 0, 30);
+            slow.GetComponentInChildren<StepHandler>().multiplier = 0.5f;
             EngineLoop.Tick(0.02f);
             EngineLoop.Tick(0.02f);
             Assert.Equal(new Color(0.5019608f, 0f, 0.5019608f), Host.Highlight(jotaro));
@@ -202,6 +204,7 @@ namespace OBNETO.Tests
             EngineLoop.Run(6f, 0.05f);
             Assert.False(time.IstimeStoped);
             Assert.False(enemy.IsFrozen);
+            Assert.Equal((1f, 0.5f), (enemy.GetComponentInChildren<StepHandler>().multiplier, slow.GetComponentInChildren<StepHandler>().multiplier));
             Assert.Equal(95f, enemy.data.health);
             EngineLoop.Run(12f, 0.05f);
             Assert.Equal(95f, enemy.data.health);
