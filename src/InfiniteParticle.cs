@@ -57,6 +57,9 @@ namespace OBNETO
                 bool flag2 = !this.me.data.targetData.Dead;
                 if (flag2)
                 {
+                    // The faster drain and the one swing belong to the old target.
+                    this.ismad = this.ismad && this.Target == this.me.data.targetData.unit;
+                    this.alreadydead = this.alreadydead && this.Target == this.me.data.targetData.unit;
                     this.Target = this.me.data.targetData.unit;
                 }
             }
@@ -77,8 +80,9 @@ namespace OBNETO
                 this.LineRenderer.SetPosition(0, base.transform.position);
                 this.LineRenderer.GetPosition(1);
                 this.LineRenderer.SetPosition(1, this.Target.data.head.position);
-                // Infinite health gets reset to 1000 and switches on the faster drain for good.
-                // For example, with max 1000 the target loses 500 per second instead of 100.
+                // Infinite health gets reset to 1000 and switches on the faster drain while that
+                // unit stays the target. For example, with max 1000 it loses 500 per second
+                // instead of 100.
                 bool flag2 = this.Target.data.health == float.PositiveInfinity;
                 if (flag2)
                 {
@@ -86,9 +90,8 @@ namespace OBNETO
                     this.ismad = true;
                 }
                 this.Target.data.health = ((!this.ismad) ? (this.Target.data.health - this.Target.data.maxHealth / 10f * Time.deltaTime) : (this.Target.data.health - this.Target.data.maxHealth / 2f * Time.deltaTime));
-                // While the target stays at zero or below, this branch runs every frame and fires
-                // the owner's melee swing event each time.
-                bool flag3 = this.Target.data.health <= 0f;
+                // Once the target is at zero or below, the owner's melee swing event fires once.
+                bool flag3 = this.Target.data.health <= 0f && !this.alreadydead;
                 if (flag3)
                 {
                     GameModeService service = ServiceLocator.GetService<GameModeService>();
@@ -110,6 +113,7 @@ namespace OBNETO
                     {
                         // The owner needs a right-hand melee weapon, or this line throws.
                         this.me.data.weaponHandler.rightWeapon.GetComponent<MeleeWeapon>().swingEvent.Invoke();
+                        this.alreadydead = true;
                     }
                 }
             }

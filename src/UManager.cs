@@ -135,12 +135,8 @@ public static class UManager
             unit.voiceBundle = Loader.Garysounds;
             typeof(UnitBlueprint).GetField("vocalPathData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .SetValue(unit, new TFBGames.AudioPathData("Intreasting Units", "Gary", 1f, 1f));
-            // This destroys the prop prefabs the blueprint points to, not copies of them, so every
-            // user of those assets loses them.
-            foreach (var item in unit.m_props)
-            {
-                UnityEngine.Object.Destroy(item);
-            }
+            // The props are shared prefab assets, so they are cleared from the list, not destroyed.
+            unit.m_props = new GameObject[0];
         }
         if(unit.Entity.Name == "Jotaro Kujo")
         {
@@ -453,9 +449,9 @@ public static class UManager
             if(range.gameObject.name == "Flame thrower(Clone)")
             {
                 range.gameObject.AddComponent<FlameThrower>();
-                // Turns off autoplay on the first particle system under the root, so flames show
+                // Turns off autoplay on the flame thrower's first particle system, so flames show
                 // only when the FlameThrower component starts them.
-                range.transform.root.GetComponentInChildren<ParticleSystem>().playOnAwake = false;
+                range.GetComponentInChildren<ParticleSystem>().playOnAwake = false;
             }
         }
         

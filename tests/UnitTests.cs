@@ -91,6 +91,11 @@ namespace OBNETO.Tests
             Assert.Equal(Host.Blueprint("UNIT_LEGACY_LEG_DARKP").GetUnitCost(true), bp.GetUnitCost(true));
             Assert.Same(SLMA.UPool.MyPool.GetObject("Sigma"), bp.UnitBase);
             Assert.Same(SLMALoader.SDic["weapons"]["FistReferencePeasant"], bp.LeftWeapon);
+            var shirt = (GameObject)SLMALoader.SDic["clothes"]["Shirt001"];
+            var copy = Object.Instantiate(bp);
+            copy.m_props = new[] { shirt };
+            UManager.EditBlueprint(copy, DM.ContentDatabase.Instance().LandfallContentDatabase);
+            Assert.Empty(copy.m_props);
             var gary = Host.Spawn("GARY", Team.Blue);
             var near = Host.Spawn(Knight, Team.Red, 0, 6);
             var far = Host.Spawn(Knight, Team.Red, 0, 12);
@@ -103,6 +108,7 @@ namespace OBNETO.Tests
             var block = gary.data.torso.GetComponentInChildren<BlockMove>();
             Assert.Equal((true, true, 0f, 100000000f), (block.stopProjectile, block.destoryProjectile, block.blockMoveImpulse, block.blockPower));
             Assert.Null(block.GetComponent<Counter>());
+            Assert.True(shirt != null);
             Assert.Equal(Color.black, Host.Highlight(gary));
             Assert.Equal(40f, gary.GetComponentInChildren<Wings>().flightForce);
             Assert.Equal(Color.black, gary.transform.Find("Rigidbodies/Mesh/Armature").GetComponent<SkinnedMeshRenderer>().material.color);
@@ -124,7 +130,12 @@ namespace OBNETO.Tests
             Assert.Same(near, beam.Target);
             Assert.InRange(near.data.health, 90f, 99.9f);
             Assert.Equal(Vector3.one, far.data.head.localScale);
+            near.data.health = float.PositiveInfinity;
+            EngineLoop.Tick(0.02f);
+            near.transform.position = new Vector3(0, 0, 100);
             EngineLoop.Run(4.8f);
+            Assert.Same(far, beam.Target);
+            Assert.InRange(far.data.health, 60f, 75f);
             Assert.Equal(Vector3.zero, far.data.head.localScale);
             Assert.Equal(-1f, far.data.muscleControl);
 
