@@ -228,7 +228,7 @@ namespace OBNETO
                 UManager.EditBlueprint(LandfallFoundBlueprints[i], LandFallContentData);
             }
 
-            Dictionary<int, UnitBlueprint> fac = new Dictionary<int, UnitBlueprint>();
+            Dictionary<double, UnitBlueprint> fac = new Dictionary<double, UnitBlueprint>();
 
             int z = 1;
             foreach (var u in UManager.ls)
@@ -240,29 +240,28 @@ namespace OBNETO
                     // block. Multiplying by 1 leaves the size unchanged; the line only tests
                     // whether the key exists.
                     fac[(int)u.GetUnitCost(true)].sizeMultiplier *= 1;
-                    // A later unit with a cost that is already a key goes in at cost + z, so it
-                    // sorts just after it. For example, two units costing 500 give keys 500 and
-                    // 501. z is shared by all costs and grows on every collision, so a third
-                    // collision at cost 300 would use 300 + 2.
-                    fac.Add((int)u.GetUnitCost(true) + z, u);
+                    // A later unit with a cost that is already a key goes in at cost + z / 1000, so
+                    // it sorts just after it and before the next cost. For example, two units
+                    // costing 500 give keys 500 and 500.001. z is shared by all costs and grows on
+                    // every collision, so a third collision at cost 300 would use 300.002.
+                    fac.Add((int)u.GetUnitCost(true) + z / 1000.0, u);
                     z++;
                 }
                 catch (Exception)
                 {
-                    // The whole Add runs again with the plain cost. If that key is already taken,
-                    // this Add throws and the exception leaves the coroutine.
+                    // The whole Add runs again with the plain cost, which no unit holds yet.
                     fac.Add((int)u.GetUnitCost(true), u);
                 }
             }
 
-            // The keys are integer costs, so sorting by key puts the Secret faction's units in
+            // The keys are the costs, so sorting by key puts the Secret faction's units in
             // ascending order of cost. The dictionary's own enumeration order is not defined,
             // which is why this order by is needed.
             var sortedDict = from entry in fac orderby entry.Key select entry;
 
             List<UnitBlueprint> units = new List<UnitBlueprint>();
 
-            foreach (KeyValuePair<int, UnitBlueprint> KVP in sortedDict)
+            foreach (KeyValuePair<double, UnitBlueprint> KVP in sortedDict)
             {
                 units.Add(KVP.Value);
             }

@@ -101,7 +101,7 @@ P_Spear: ProjectileHit";
             };
             m_unitEditorBlueprint = Blueprint("UnitEditorBlueprint", 0);
             blueprints.Add(m_unitEditorBlueprint);
-            var secret = new[] { Blueprint("UNIT_SECRET_KNIGHT", 500), Blueprint("UNIT_SECRET_ARCHER", 1000), Blueprint("UNIT_LEGACY_LEG_DARKP", 3000) };
+            var secret = new[] { Blueprint("UNIT_SECRET_KNIGHT", 500), Blueprint("UNIT_SECRET_ARCHER", 1000), Blueprint("UNIT_LEGACY_LEG_DARKP", 3000), Blueprint("UNIT_SECRET_BOMBER", 3001) };
             blueprints.AddRange(secret);
             factions.Add(new Faction { name = "Secret", Entity = DatabaseEntity.New("Secret"), Units = secret });
         }
