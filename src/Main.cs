@@ -91,7 +91,8 @@ namespace OBNETO
             {
             }
 
-            using (var bundleStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(assetBundleName))
+            // The bundle reads its assets from the stream on demand, so the stream stays open.
+            var bundleStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(assetBundleName);
             {
                 var bundle = AssetBundle.LoadFromStream(bundleStream);
                 foreach (var item in bundle.GetAllAssetNames())
