@@ -93,9 +93,8 @@ namespace OBNETO
 
 
 
-        // Runs after the original peek, which may have left the label showing a victory. Unlike
-        // the prefix, it adds a new StartTimeScaleForTime for every matching immortal unit,
-        // without checking for an existing one.
+        // Runs after the original peek, which may have left the label showing a victory. As in
+        // the prefix, a StartTimeScaleForTime is made only if none exists yet.
         static void Postfix(VerticalCurtainController __instance)
         {
             object field = typeof(VerticalCurtainController).GetField("m_topText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(__instance);
@@ -106,8 +105,11 @@ namespace OBNETO
                 {
                     if (I.transform.root.GetComponentInChildren<Unit>(true).Team == Team.Blue)
                     {
-                        GameObject scripty = new GameObject();
-                        scripty.AddComponent<StartTimeScaleForTime>();
+                        if (UnityEngine.Object.FindObjectOfType<StartTimeScaleForTime>() == null)
+                        {
+                            GameObject scripty = new GameObject();
+                            scripty.AddComponent<StartTimeScaleForTime>();
+                        }
                         GameModeService gameModeService = ServiceLocator.GetService<GameModeService>();
                         gameModeService.CurrentGameMode.CurtainController.OpenCurtains();
                     }
@@ -119,8 +121,11 @@ namespace OBNETO
                 {
                     if (I.transform.root.GetComponentInChildren<Unit>(true).Team == Team.Red)
                     {
-                        GameObject scripty = new GameObject();
-                        scripty.AddComponent<StartTimeScaleForTime>();
+                        if (UnityEngine.Object.FindObjectOfType<StartTimeScaleForTime>() == null)
+                        {
+                            GameObject scripty = new GameObject();
+                            scripty.AddComponent<StartTimeScaleForTime>();
+                        }
                         GameModeService gameModeService = ServiceLocator.GetService<GameModeService>();
                         gameModeService.CurrentGameMode.CurtainController.OpenCurtains();
                     }

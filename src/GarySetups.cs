@@ -39,13 +39,15 @@ namespace OBNETO
         public static void TurnParticleblack(ParticleSystemRenderer p)
         {
             int num = 0;
-            // Unity's renderer.materials returns a copy of the array, so setting an element of it
-            // does not reach the renderer.
+            // Unity's renderer.materials returns a copy of the array, so the copy is filled and
+            // then given back to the renderer.
+            Material[] materials = p.materials;
             foreach (Material material in p.materials)
             {
-                p.materials[num] = Fastmat(Color.white, false);
+                materials[num] = Fastmat(Color.black, false);
                 num++;
             }
+            p.materials = materials;
         }
 
         /// <summary>

@@ -397,7 +397,6 @@ namespace OBNETO
             SS2.clipTypes = new SoundEffectVariations[] { SV2 };
             s.soundEffects = new SoundEffectInstance[] { SS, SS2 };
 
-            soundBank.Add(s);
             SB.Categories = soundBank.ToArray();
 
             Garysounds = new VoiceBundle();
@@ -455,8 +454,8 @@ namespace OBNETO
         /// </summary>
         public static void MakeAbShowinUCAsWCopyWeapon(GameObject prop, string name, int ID, int modid, LandfallContentDatabase landfallContentDatabase)
         {
-            // Destroy is deferred until the end of the frame, so GetComponent<CharacterItem>()
-            // below could still return the old item. The new GUID is only set on cc.
+            // Destroy is deferred until the end of the frame, so the old item is still on the prop;
+            // the new GUID is read from cc.
             Destroy(prop.GetComponent<WeaponItem>());
             WeaponItem cc = prop.AddComponent<WeaponItem>();
             typeof(CharacterItem).GetField("m_entity", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(cc, new DatabaseEntity(Landfall.TABS.Workshop.WorkshopContentType.OutfitProp));
@@ -464,7 +463,7 @@ namespace OBNETO
             cc.Entity.Name = name;
             cc.Entity.GUID = new DatabaseID(ID, modid);
             Dictionary<DatabaseID, GameObject> objdict = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_weapons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
-            objdict.Add(prop.GetComponent<CharacterItem>().Entity.GUID, prop);
+            objdict.Add(cc.Entity.GUID, prop);
             typeof(LandfallContentDatabase).GetField("m_weapons", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, objdict);
         }
     }

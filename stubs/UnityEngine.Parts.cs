@@ -135,8 +135,8 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public Material material { get; set; }
-        /// <summary>A copy, as in Unity: writing into it does not reach the renderer.</summary>
-        public Material[] materials => material is null ? new Material[0] : new[] { material };
+        /// <summary>A copy, as in Unity: writing into it does not reach the renderer; setting it does (one material kept).</summary>
+        public Material[] materials { get => material is null ? new Material[0] : new[] { material }; set => material = value.FirstOrDefault(); }
     }
     public class MeshRenderer : Renderer { }
     public class ParticleSystemRenderer : Renderer { }
