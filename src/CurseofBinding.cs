@@ -32,16 +32,13 @@ namespace OBNETO
 			// The drain runs once per frame rather than per second. It keeps going while
 			// iterations is zero or above, so the value iterations + 1 sets how many frames it
 			// lasts.
-			bool flag = this.iterations >= 0;
-			if (flag)
+			if (this.iterations >= 0)
 			{
 				// Infinite health minus any finite amount is still infinite, so a capped value is
 				// put in first. This is only done when no Immortality component is present.
-				bool flag2 = this.unit.data.health == float.PositiveInfinity;
-				if (flag2)
+				if (this.unit.data.health == float.PositiveInfinity)
 				{
-					bool flag3 = !this.unit.gameObject.GetComponentInChildren<Immortality>();
-					if (flag3)
+					if (!this.unit.gameObject.GetComponentInChildren<Immortality>())
 					{
 						this.unit.data.health = 9999999f;
 					}
@@ -54,24 +51,20 @@ namespace OBNETO
 			}
 			// The alreadydead check stops the death handling from running again on later frames,
 			// since Update keeps being called.
-			bool flag4 = this.unit.data.health <= 0f && !this.alreadydead;
-			if (flag4)
+			if (this.unit.data.health <= 0f && !this.alreadydead)
 			{
 				GameModeService service = ServiceLocator.GetService<GameModeService>();
 				this.GetComponent<Unit>().GetComponentInChildren<DataHandler>().Dead = true;
 				this.alreadydead = true;
 				service.CurrentGameMode.WinConditionPropagator.OnUnitDied(this.unit);
 				TeamSystem teamSystem = Unity.Entities.World.Active.GetOrCreateManager<TeamSystem>();
-				bool flag5 = this.GetComponent<Unit>().Team == (Landfall.TABS.Team)0;
-				if (flag5)
+				if (this.GetComponent<Unit>().Team == (Landfall.TABS.Team)0)
 				{
 					foreach (GooglyEye googlyEye in UnityEngine.Object.FindObjectsOfType<GooglyEye>())
 					{
-						bool flag6 = googlyEye.transform.root.GetComponent<Unit>() != null;
-						if (flag6)
+						if (googlyEye.transform.root.GetComponent<Unit>() != null)
 						{
-							bool flag7 = googlyEye.transform.root.GetComponent<Unit>().Team == (Landfall.TABS.Team)0;
-							if (flag7)
+							if (googlyEye.transform.root.GetComponent<Unit>().Team == (Landfall.TABS.Team)0)
 							{
 								googlyEye.Die();
 							}
@@ -80,8 +73,7 @@ namespace OBNETO
 					int num = 0;
 					foreach (Unit unit in teamSystem.GetTeamUnits((Landfall.TABS.Team)0))
 					{
-						bool flag8 = !unit.data.Dead;
-						if (flag8)
+						if (!unit.data.Dead)
 						{
 							num++;
 						}
@@ -89,23 +81,19 @@ namespace OBNETO
 					// The cursed unit is already marked Dead above, so this count covers the other
 					// units on its team. With none of them left alive, the other team is declared
 					// the winner.
-					bool flag9 = num == 0;
-					if (flag9)
+					if (num == 0)
 					{
 						service.CurrentGameMode.OnWinnerDecided((Landfall.TABS.Team)1, "Not Even Close");
 						service.CurrentGameMode.DecideWinner((Landfall.TABS.Team)1, "Not Even Close");
 					}
 				}
-				bool flag10 = this.GetComponent<Unit>().Team == (Landfall.TABS.Team)1;
-				if (flag10)
+				if (this.GetComponent<Unit>().Team == (Landfall.TABS.Team)1)
 				{
 					foreach (GooglyEye googlyEye2 in UnityEngine.Object.FindObjectsOfType<GooglyEye>())
 					{
-						bool flag11 = googlyEye2.transform.root.GetComponent<Unit>() != null;
-						if (flag11)
+						if (googlyEye2.transform.root.GetComponent<Unit>() != null)
 						{
-							bool flag12 = googlyEye2.transform.root.GetComponent<Unit>().Team == (Landfall.TABS.Team)1;
-							if (flag12)
+							if (googlyEye2.transform.root.GetComponent<Unit>().Team == (Landfall.TABS.Team)1)
 							{
 								googlyEye2.Die();
 							}
@@ -114,14 +102,12 @@ namespace OBNETO
 					int num2 = 0;
 					foreach (Unit unit2 in teamSystem.GetTeamUnits((Landfall.TABS.Team)1))
 					{
-						bool flag13 = !unit2.data.Dead;
-						if (flag13)
+						if (!unit2.data.Dead)
 						{
 							num2++;
 						}
 					}
-					bool flag14 = num2 == 0;
-					if (flag14)
+					if (num2 == 0)
 					{
 						service.CurrentGameMode.OnWinnerDecided((Landfall.TABS.Team)0, "Not Even Close");
 						service.CurrentGameMode.DecideWinner((Landfall.TABS.Team)0, "Not Even Close");

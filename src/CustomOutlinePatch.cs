@@ -14,8 +14,7 @@ class CustomOutlinePatch
     [HarmonyPostfix]
     public static void Postfix(Unit __instance, ref Color highlightColor)
     {
-        bool flag = __instance.GetComponentInChildren<OBNETO.HighlightColor>() != null;
-        if (flag)
+        if (__instance.GetComponentInChildren<OBNETO.HighlightColor>() != null)
         {
             // The highlighter is a private field of Unit, so it is read by name through
             // reflection; renaming that field breaks this line.

@@ -12,8 +12,7 @@ namespace OBNETO
 	{
 		private void Update()
 		{
-			bool flag = this.unit == null;
-			if (flag)
+			if (this.unit == null)
 			{
 				UnityEngine.Object.Destroy(this.gameObject);
 			}

@@ -17,8 +17,7 @@ namespace OBNETO
 			{
 				// Only child particle systems named "Fire (1)" are driven; renaming them in the
 				// prefab turns the flame off.
-				bool flag = particleSystem.gameObject.name == "Fire (1)";
-				if (flag)
+				if (particleSystem.gameObject.name == "Fire (1)")
 				{
 					particleSystem.emissionRate = 400f;
 				}
@@ -28,8 +27,7 @@ namespace OBNETO
 		private void Increase()
 		{
 			this.More++;
-			bool flag = this.More > 5f;
-			if (flag)
+			if (this.More > 5f)
 			{
 				this.More = 5f;
 			}
@@ -39,15 +37,13 @@ namespace OBNETO
 		{
 			// While More is above zero the flame is activated once and burns More down every
 			// frame; once it runs out, the flame is stopped once.
-			bool flag = this.More > 0f;
-			if (flag)
+			if (this.More > 0f)
 			{
 				if (this.CurrentMode == FlameThrower.Modes.Stop) this.SetActive();
 				this.More -= Time.deltaTime;
 				foreach (ParticleSystem particleSystem in base.gameObject.GetComponentsInChildren<ParticleSystem>())
 				{
-					bool flag2 = particleSystem.gameObject.name == "Fire (1)";
-					if (flag2)
+					if (particleSystem.gameObject.name == "Fire (1)")
 					{
 						particleSystem.Play();
 					}
@@ -64,8 +60,7 @@ namespace OBNETO
 			this.CurrentMode = FlameThrower.Modes.Active;
 			foreach (ParticleSystem particleSystem in base.gameObject.GetComponentsInChildren<ParticleSystem>())
 			{
-				bool flag = particleSystem.gameObject.name == "Fire (1)";
-				if (flag)
+				if (particleSystem.gameObject.name == "Fire (1)")
 				{
 					particleSystem.Play();
 				}
@@ -74,8 +69,7 @@ namespace OBNETO
 			// stop; both names must match the prefab exactly.
 			foreach (DelayEvent delayEvent in base.gameObject.GetComponentsInChildren<DelayEvent>())
 			{
-				bool flag2 = delayEvent.gameObject.name == "SetActive";
-				if (flag2)
+				if (delayEvent.gameObject.name == "SetActive")
 				{
 					delayEvent.Go();
 				}
@@ -87,16 +81,14 @@ namespace OBNETO
 			this.CurrentMode = FlameThrower.Modes.Stop;
 			foreach (ParticleSystem particleSystem in base.gameObject.GetComponentsInChildren<ParticleSystem>())
 			{
-				bool flag = particleSystem.gameObject.name == "Fire (1)";
-				if (flag)
+				if (particleSystem.gameObject.name == "Fire (1)")
 				{
 					particleSystem.Stop();
 				}
 			}
 			foreach (DelayEvent delayEvent in base.gameObject.GetComponentsInChildren<DelayEvent>())
 			{
-				bool flag2 = delayEvent.gameObject.name == "Disable";
-				if (flag2)
+				if (delayEvent.gameObject.name == "Disable")
 				{
 					delayEvent.Go();
 				}

@@ -23,16 +23,13 @@ namespace OBNETO
 
 		private void FixedUpdate()
 		{
-			bool flag = this.Jotaro.data.targetMainRig != null;
-			if (flag)
+			if (this.Jotaro.data.targetMainRig != null)
 			{
 				// During a time stop the companion stays where it is and leaves its punching state
 				// unchanged.
-				bool istimeStoped = this.Jotaro.gameObject.GetComponent<Jotaro>().IstimeStoped;
-				if (!istimeStoped)
+				if (!this.Jotaro.gameObject.GetComponent<Jotaro>().IstimeStoped)
 				{
-					bool flag2 = Vector3.Distance(this.Jotaro.data.targetMainRig.transform.position, this.Jotaro.data.mainRig.transform.position) < 7f;
-					if (flag2)
+					if (Vector3.Distance(this.Jotaro.data.targetMainRig.transform.position, this.Jotaro.data.mainRig.transform.position) < 7f)
 					{
 						base.GetComponent<ContinuesPunchs>().Stoppunchs = false;
 						this.target = this.Jotaro.data.targetMainRig.transform;

@@ -51,11 +51,9 @@ namespace OBNETO
             yield return new WaitForSeconds(0.3f);
             this.GetComponent<Rigidbody>().velocity = Vector3.zero;
             yield return new WaitForSeconds(1.7f);
-            bool flag = this.me.data.targetData != null;
-            if (flag)
+            if (this.me.data.targetData != null)
             {
-                bool flag2 = !this.me.data.targetData.Dead;
-                if (flag2)
+                if (!this.me.data.targetData.Dead)
                 {
                     // The faster drain and the one swing belong to the old target.
                     this.ismad = this.ismad && this.Target == this.me.data.targetData.unit;
@@ -69,47 +67,30 @@ namespace OBNETO
 
         private void Update()
         {
-            bool flag = this.Target == null;
-            if (flag)
+            if (this.Target == null)
             {
                 this.LineRenderer.SetPosition(1, base.transform.position);
             }
             else
             {
-                this.LineRenderer.GetPosition(0);
                 this.LineRenderer.SetPosition(0, base.transform.position);
-                this.LineRenderer.GetPosition(1);
                 this.LineRenderer.SetPosition(1, this.Target.data.head.position);
                 // Infinite health gets reset to 1000 and switches on the faster drain while that
                 // unit stays the target. For example, with max 1000 it loses 500 per second
                 // instead of 100.
-                bool flag2 = this.Target.data.health == float.PositiveInfinity;
-                if (flag2)
+                if (this.Target.data.health == float.PositiveInfinity)
                 {
                     this.Target.data.health = 1000f;
                     this.ismad = true;
                 }
                 this.Target.data.health = ((!this.ismad) ? (this.Target.data.health - this.Target.data.maxHealth / 10f * Time.deltaTime) : (this.Target.data.health - this.Target.data.maxHealth / 2f * Time.deltaTime));
                 // Once the target is at zero or below, the owner's melee swing event fires once.
-                bool flag3 = this.Target.data.health <= 0f && !this.alreadydead;
-                if (flag3)
+                if (this.Target.data.health <= 0f && !this.alreadydead)
                 {
                     GameModeService service = ServiceLocator.GetService<GameModeService>();
-                    bool flag4;
-                    if (service == null)
-                    {
-                        flag4 = false;
-                    }
-                    else
-                    {
-                        bool? flag5 = service.CurrentGameMode?.CurtainController?.AreCurtainsClosed;
-                        bool flag6 = false;
-                        // The swing only fires when the curtains are reported open; a null service
-                        // or a null controller counts as closed.
-                        flag4 = (flag5.GetValueOrDefault() == flag6 && flag5 != null);
-                    }
-                    bool flag7 = flag4;
-                    if (flag7)
+                    // The swing only fires when the curtains are reported open; a null service
+                    // or a null controller counts as closed.
+                    if (service != null && service.CurrentGameMode?.CurtainController?.AreCurtainsClosed == false)
                     {
                         // The owner needs a right-hand melee weapon, or this line throws.
                         this.me.data.weaponHandler.rightWeapon.GetComponent<MeleeWeapon>().swingEvent.Invoke();

@@ -64,8 +64,7 @@ namespace OBNETO
                 {
                     // The companion's bones follow the unit's bones with matching names. M_Torso
                     // is left out because it serves as the shared reference frame.
-                    bool flag = bones[i].name == transform.name && bones[i].name != "M_Torso";
-                    if (flag)
+                    if (bones[i].name == transform.name && bones[i].name != "M_Torso")
                     {
                         copyPositionRelativeTo.target = transform;
                     }
@@ -99,8 +98,7 @@ namespace OBNETO
             this.IstimeStoped = true;
             foreach (Unit unit in UnityEngine.Object.FindObjectsOfType<Unit>())
             {
-                bool flag = unit != this.GetComponent<Unit>();
-                if (flag)
+                if (unit != this.GetComponent<Unit>())
                 {
                     unit.FreezeBody();
                     try
@@ -117,8 +115,7 @@ namespace OBNETO
             this.IstimeStoped = false;
             foreach (Unit unit in UnityEngine.Object.FindObjectsOfType<Unit>())
             {
-                bool num = unit != this.GetComponent<Unit>();
-                if (num)
+                if (unit != this.GetComponent<Unit>())
                 {
                     try
                     {
@@ -131,8 +128,7 @@ namespace OBNETO
             }
             foreach (Unit unit in this.DamageQue)
             {
-                bool flag3 = unit != null;
-                if (flag3)
+                if (unit != null)
                 {
                     // Each queued unit takes 5 damage and is knocked backward along its own facing
                     // direction.

@@ -41,8 +41,7 @@ namespace OBNETO
 			{
 				foreach (Unit unit in UnityEngine.Object.FindObjectsOfType<Unit>())
 				{
-					bool flag = unit.Team != this.gameObject.GetComponent<Unit>().Team;
-					if (flag)
+					if (unit.Team != this.gameObject.GetComponent<Unit>().Team)
 					{
 						this.PlayBlood(unit.data.head, this.sliceeffect);
 						this.PlayBlood(unit.data.legRight, this.sliceeffect);
@@ -65,13 +64,11 @@ namespace OBNETO
 						unit.data.footRight.transform.localScale *= 0f;
 						unit.data.leftArm.transform.localScale *= 0f;
 						unit.data.rightArm.transform.localScale *= 0f;
-						bool flag2 = unit.data.weaponHandler.rightWeapon != null;
-						if (flag2)
+						if (unit.data.weaponHandler.rightWeapon != null)
 						{
 							unit.data.weaponHandler.rightWeapon.transform.localScale *= 0f;
 						}
-						bool flag3 = unit.data.weaponHandler.leftWeapon != null;
-						if (flag3)
+						if (unit.data.weaponHandler.leftWeapon != null)
 						{
 							unit.data.weaponHandler.leftWeapon.transform.localScale *= 0f;
 						}
