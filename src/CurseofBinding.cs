@@ -58,59 +58,59 @@ namespace OBNETO
 				this.alreadydead = true;
 				service.CurrentGameMode.WinConditionPropagator.OnUnitDied(this.unit);
 				TeamSystem teamSystem = Unity.Entities.World.Active.GetOrCreateManager<TeamSystem>();
-				if (this.GetComponent<Unit>().Team == (Landfall.TABS.Team)0)
+				if (this.GetComponent<Unit>().Team == Landfall.TABS.Team.Red)
 				{
 					foreach (GooglyEye googlyEye in UnityEngine.Object.FindObjectsOfType<GooglyEye>())
 					{
 						if (googlyEye.transform.root.GetComponent<Unit>() != null)
 						{
-							if (googlyEye.transform.root.GetComponent<Unit>().Team == (Landfall.TABS.Team)0)
+							if (googlyEye.transform.root.GetComponent<Unit>().Team == Landfall.TABS.Team.Red)
 							{
 								googlyEye.Die();
 							}
 						}
 					}
-					int num = 0;
-					foreach (Unit unit in teamSystem.GetTeamUnits((Landfall.TABS.Team)0))
+					int livingUnits = 0;
+					foreach (Unit unit in teamSystem.GetTeamUnits(Landfall.TABS.Team.Red))
 					{
 						if (!unit.data.Dead)
 						{
-							num++;
+							livingUnits++;
 						}
 					}
 					// The cursed unit is already marked Dead above, so this count covers the other
 					// units on its team. With none of them left alive, the other team is declared
 					// the winner.
-					if (num == 0)
+					if (livingUnits == 0)
 					{
-						service.CurrentGameMode.OnWinnerDecided((Landfall.TABS.Team)1, "Not Even Close");
-						service.CurrentGameMode.DecideWinner((Landfall.TABS.Team)1, "Not Even Close");
+						service.CurrentGameMode.OnWinnerDecided(Landfall.TABS.Team.Blue, "Not Even Close");
+						service.CurrentGameMode.DecideWinner(Landfall.TABS.Team.Blue, "Not Even Close");
 					}
 				}
-				if (this.GetComponent<Unit>().Team == (Landfall.TABS.Team)1)
+				if (this.GetComponent<Unit>().Team == Landfall.TABS.Team.Blue)
 				{
 					foreach (GooglyEye googlyEye2 in UnityEngine.Object.FindObjectsOfType<GooglyEye>())
 					{
 						if (googlyEye2.transform.root.GetComponent<Unit>() != null)
 						{
-							if (googlyEye2.transform.root.GetComponent<Unit>().Team == (Landfall.TABS.Team)1)
+							if (googlyEye2.transform.root.GetComponent<Unit>().Team == Landfall.TABS.Team.Blue)
 							{
 								googlyEye2.Die();
 							}
 						}
 					}
-					int num2 = 0;
-					foreach (Unit unit2 in teamSystem.GetTeamUnits((Landfall.TABS.Team)1))
+					int livingUnits = 0;
+					foreach (Unit unit2 in teamSystem.GetTeamUnits(Landfall.TABS.Team.Blue))
 					{
 						if (!unit2.data.Dead)
 						{
-							num2++;
+							livingUnits++;
 						}
 					}
-					if (num2 == 0)
+					if (livingUnits == 0)
 					{
-						service.CurrentGameMode.OnWinnerDecided((Landfall.TABS.Team)0, "Not Even Close");
-						service.CurrentGameMode.DecideWinner((Landfall.TABS.Team)0, "Not Even Close");
+						service.CurrentGameMode.OnWinnerDecided(Landfall.TABS.Team.Red, "Not Even Close");
+						service.CurrentGameMode.DecideWinner(Landfall.TABS.Team.Red, "Not Even Close");
 					}
 				}
 				this.alreadydead = true;
