@@ -49,7 +49,7 @@ namespace OBNETO
             Starplatinum.transform.position = this.me.data.mainRig.transform.position + this.me.data.mainRig.transform.forward * 1.5f;
             Starplatinum.transform.rotation = Quaternion.identity;
             Starplatinum.transform.localScale *= 0.5f;
-            Starplatinum.transform.Find("Scaler").rotation = Loader.offest;
+            Starplatinum.transform.Find("Scaler").rotation = Loader.offset;
             Starplatinum.transform.Find("Scaler").localScale *= 1.3f;
             GoInfrontofUnitEnemy goInfrontofUnitEnemy = Starplatinum.AddComponent<GoInfrontofUnitEnemy>();
             goInfrontofUnitEnemy.Jotaro = this.me;

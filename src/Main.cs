@@ -38,7 +38,7 @@ namespace OBNETO
         public static GameObject SliceEffect;
         public static GameObject Tree;
         public static GameObject Flamethrower;
-        public static GameObject CleaNBase;
+        public static GameObject ChestGuyBase;
         public static MyModItems modItems;
         public static GameObject NexusUnlock;
         public static GameObject Blood;
@@ -49,7 +49,7 @@ namespace OBNETO
         public static GameObject SPPunch;
         public static GameObject StarPlatinum;
         public static GameObject StormHeraldEffect;
-        public static GameObject otulinecube;
+        public static GameObject outlineCube;
         public static GameObject UnAttackableglobal;
         public static GameObject Unkillable;
         public static GameObject UnlockGary;
@@ -62,7 +62,7 @@ namespace OBNETO
 
         public static Sprite garyicon;
         public static Sprite flamethrowericon;
-        public static Sprite Stiormicon;
+        public static Sprite StormIcon;
         public static Sprite TreeGuyicon;
         public static Sprite ChestGuyicon;
         public static Sprite JotaroKujoIcon;
@@ -79,7 +79,7 @@ namespace OBNETO
         public static AudioClip Garyclip3;
         public static AudioClip ProjectileExplo;
 
-        public static Quaternion offest = new Quaternion(1, 0, 0, 7);
+        public static Quaternion offset = new Quaternion(1, 0, 0, 7);
 
         void Awake()
         {
@@ -142,7 +142,7 @@ namespace OBNETO
             SignOftheVoid = Bundle2.LoadAsset<GameObject>("Assets/InfiniteParticle.prefab");
             garyicon = Bundle2.LoadAsset<Sprite>("Assets/GARYicon.png");
             flamethrowericon = Bundle2.LoadAsset<Sprite>("Assets/Flame Thrower.png");
-            Stiormicon = Bundle2.LoadAsset<Sprite>("Assets/Storm Herald.png");
+            StormIcon = Bundle2.LoadAsset<Sprite>("Assets/Storm Herald.png");
             TreeGuyicon = Bundle2.LoadAsset<Sprite>("Assets/tree.png");
             ChestGuyicon = Bundle2.LoadAsset<Sprite>("Assets/chest guy.png");
             JotaroKujoIcon = Bundle2.LoadAsset<Sprite>("Assets/Jotaro Kujo Unit.png");
@@ -159,7 +159,7 @@ namespace OBNETO
             clip3 = Bundle2.LoadAsset<AudioClip>("Assets/finalora.mp3");
             Garyclip1 = Bundle2.LoadAsset<AudioClip>("Assets/GarySound1.mp3");
             ProjectileExplo = Bundle2.LoadAsset<AudioClip>("Assets/Projectile Destruction.mp3");
-            otulinecube = Bundle2.LoadAsset<GameObject>("Assets/Outlined.prefab");
+            outlineCube = Bundle2.LoadAsset<GameObject>("Assets/Outlined.prefab");
             ChestProjectilleExplosion = Bundle2.LoadAsset<GameObject>("Assets/Projectile Explosion.prefab");
 
             Garyclip2 = Bundle2.LoadAsset<AudioClip>("Assets/GarySound2.mp3");
@@ -170,23 +170,22 @@ namespace OBNETO
             LightingEffect = Bundle2.LoadAsset<GameObject>("Assets/ShockEffect.prefab");
             Sentry = Bundle2.LoadAsset<GameObject>("Assets/FixedSentry.prefab");
 
-            GameObject CLEAGUY = Bundle2.LoadAsset<GameObject>("Assets/ChestGuy.prefab");
+            GameObject chestGuy = Bundle2.LoadAsset<GameObject>("Assets/ChestGuy.prefab");
             // GOSLMA is added before the prefab goes into the unit-base table, so every unit
             // spawned from this base carries it.
-            CLEAGUY.AddComponent<GOSLMA>();
+            chestGuy.AddComponent<GOSLMA>();
 
-            Dictionary<DatabaseID, GameObject> objdict2 = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_unitBases", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ContentDatabase.Instance().LandfallContentDatabase);
+            Dictionary<DatabaseID, GameObject> unitBases = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_unitBases", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ContentDatabase.Instance().LandfallContentDatabase);
             // This writes straight into the game's private unit-base table. The key must not
             // already exist, or Add throws and the rest of loading stops.
-            objdict2.Add(new DatabaseID(551721487, -2), CLEAGUY);
+            unitBases.Add(new DatabaseID(551721487, -2), chestGuy);
 
-            CleaNBase = CLEAGUY;
+            ChestGuyBase = chestGuy;
 
             SLMALoader.GetInstance();
 
 
-            LandfallContentDatabase LandFallContentData;
-            LandFallContentData = ContentDatabase.Instance().LandfallContentDatabase;
+            LandfallContentDatabase LandFallContentData = ContentDatabase.Instance().LandfallContentDatabase;
             UManager.Init(LandFallContentData);
             modItems = MyModItems.GetInstance();
             
@@ -203,23 +202,23 @@ namespace OBNETO
             // HealthHandler.Die prefix is active.
             new Harmony(UManager.modname).PatchAll();
 
-            Action<GameObject, Team, Unit, MeleeWeapon, RangeWeapon, LandfallContentDatabase> act16 = UManager.EditWeapons;
+            Action<GameObject, Team, Unit, MeleeWeapon, RangeWeapon, LandfallContentDatabase> editWeapons = UManager.EditWeapons;
             // The UManager handler is put first and any existing GOSLMA delegates are chained
             // after it, so handlers added by other mods are kept. The same pattern repeats for
             // each hook below.
-            GOSLMA.EditWeapons = (GOSLMA.EditWeapons == null) ? act16 : (Action<GameObject, Team, Unit, MeleeWeapon, RangeWeapon, LandfallContentDatabase>)Delegate.Combine(act16, GOSLMA.EditWeapons);
+            GOSLMA.EditWeapons = (GOSLMA.EditWeapons == null) ? editWeapons : (Action<GameObject, Team, Unit, MeleeWeapon, RangeWeapon, LandfallContentDatabase>)Delegate.Combine(editWeapons, GOSLMA.EditWeapons);
 
-            Action<GameObject, CharacterItem, PropItemData, Unit, int, LandfallContentDatabase> act15 = UManager.EditClothes;
-            GOSLMA.EditClothes = (GOSLMA.EditClothes == null) ? act15 : (Action<GameObject, CharacterItem, PropItemData, Unit, int, LandfallContentDatabase>)Delegate.Combine(act15, GOSLMA.EditClothes);
+            Action<GameObject, CharacterItem, PropItemData, Unit, int, LandfallContentDatabase> editClothes = UManager.EditClothes;
+            GOSLMA.EditClothes = (GOSLMA.EditClothes == null) ? editClothes : (Action<GameObject, CharacterItem, PropItemData, Unit, int, LandfallContentDatabase>)Delegate.Combine(editClothes, GOSLMA.EditClothes);
 
-            Action<GameObject, int, Unit, LandfallContentDatabase> act14 = UManager.EditCombatMoves;
-            GOSLMA.EditCombatMoves = (GOSLMA.EditCombatMoves == null) ? act14 : (Action<GameObject, int, Unit, LandfallContentDatabase>)Delegate.Combine(act14, GOSLMA.EditCombatMoves);
+            Action<GameObject, int, Unit, LandfallContentDatabase> editCombatMoves = UManager.EditCombatMoves;
+            GOSLMA.EditCombatMoves = (GOSLMA.EditCombatMoves == null) ? editCombatMoves : (Action<GameObject, int, Unit, LandfallContentDatabase>)Delegate.Combine(editCombatMoves, GOSLMA.EditCombatMoves);
 
-            Action<Unit, LandfallContentDatabase> act13 = UManager.CodeAfterSpawn;
-            GOSLMA.CodeAfterSpawn = (GOSLMA.CodeAfterSpawn == null) ? act13 : (Action<Unit, LandfallContentDatabase>)Delegate.Combine(act13, GOSLMA.CodeAfterSpawn);
+            Action<Unit, LandfallContentDatabase> codeAfterSpawn = UManager.CodeAfterSpawn;
+            GOSLMA.CodeAfterSpawn = (GOSLMA.CodeAfterSpawn == null) ? codeAfterSpawn : (Action<Unit, LandfallContentDatabase>)Delegate.Combine(codeAfterSpawn, GOSLMA.CodeAfterSpawn);
 
-            Action<GameObject, ProjectileHit, Unit, LandfallContentDatabase> act12 = UManager.EditProjectiles;
-            GOSLMA.EditProjectiles = (GOSLMA.EditProjectiles == null) ? act12 : (Action<GameObject, ProjectileHit, Unit, LandfallContentDatabase>)Delegate.Combine(act12, GOSLMA.EditProjectiles);
+            Action<GameObject, ProjectileHit, Unit, LandfallContentDatabase> editProjectiles = UManager.EditProjectiles;
+            GOSLMA.EditProjectiles = (GOSLMA.EditProjectiles == null) ? editProjectiles : (Action<GameObject, ProjectileHit, Unit, LandfallContentDatabase>)Delegate.Combine(editProjectiles, GOSLMA.EditProjectiles);
 
             UnitBlueprint[] LandfallFoundBlueprints = Resources.FindObjectsOfTypeAll<UnitBlueprint>();
             // Every UnitBlueprint in memory, including ones not in a scene, goes through
@@ -306,32 +305,32 @@ namespace OBNETO
         public static void setupsettings()
         {
             GlobalSettingsHandler globalSettingsHandler = ServiceLocator.GetService<GlobalSettingsHandler>();
-            SettingsInstance settingsToolTip = new SettingsInstance();
-            settingsToolTip.settingsType = SettingsInstance.SettingsType.MultipleChoice;
-            settingsToolTip.settingName = "Matches Dont End";
-            settingsToolTip.m_settingsKey = "Matches Dont End";
-            settingsToolTip.toolTip = "";
-            settingsToolTip.m_hideSetting = false;
-            settingsToolTip.options = new string[]{
+            SettingsInstance matchesDontEnd = new SettingsInstance();
+            matchesDontEnd.settingsType = SettingsInstance.SettingsType.MultipleChoice;
+            matchesDontEnd.settingName = "Matches Dont End";
+            matchesDontEnd.m_settingsKey = "Matches Dont End";
+            matchesDontEnd.toolTip = "";
+            matchesDontEnd.m_hideSetting = false;
+            matchesDontEnd.options = new string[]{
                 "Disabled",
                  "Enabled"
              };
 
-            SettingsInstance[] DictBugs = (SettingsInstance[])typeof(GlobalSettingsHandler).GetField("m_bugsSettings", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(globalSettingsHandler);
+            SettingsInstance[] bugsSettings = (SettingsInstance[])typeof(GlobalSettingsHandler).GetField("m_bugsSettings", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(globalSettingsHandler);
 
-            List<SettingsInstance> DictBugsList = DictBugs.ToList<SettingsInstance>();
-            DictBugsList.Add(settingsToolTip);
+            List<SettingsInstance> bugsSettingsList = bugsSettings.ToList<SettingsInstance>();
+            bugsSettingsList.Add(matchesDontEnd);
 
-            typeof(GlobalSettingsHandler).GetField("m_bugsSettings", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(globalSettingsHandler, DictBugsList.ToArray());
+            typeof(GlobalSettingsHandler).GetField("m_bugsSettings", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(globalSettingsHandler, bugsSettingsList.ToArray());
 
 
-            Dictionary<string, SettingsInstance> Dict = (Dictionary<string, SettingsInstance>)typeof(GlobalSettingsHandler).GetField("m_settingsDict", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(globalSettingsHandler);
+            Dictionary<string, SettingsInstance> settingsDict = (Dictionary<string, SettingsInstance>)typeof(GlobalSettingsHandler).GetField("m_settingsDict", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(globalSettingsHandler);
 
-            // Dict.Add throws if the key is already there, so this method must run only once per
-            // handler.
-            Dict.Add(settingsToolTip.m_settingsKey, settingsToolTip);
+            // settingsDict.Add throws if the key is already there, so this method must run only
+            // once per handler.
+            settingsDict.Add(matchesDontEnd.m_settingsKey, matchesDontEnd);
 
-            typeof(GlobalSettingsHandler).GetField("m_settingsDict", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(globalSettingsHandler, Dict);
+            typeof(GlobalSettingsHandler).GetField("m_settingsDict", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(globalSettingsHandler, settingsDict);
 
 
 
@@ -507,7 +506,7 @@ namespace OBNETO
     /// cases.
     /// </summary>
     [HarmonyPatch(typeof(HealthHandler), "Die", new [] {typeof(Unit)})]
-    public class MakeUnitNoDie1
+    public class MakeUnitNoDie
     {
         static bool Prefix(HealthHandler __instance, Unit damager, ref bool __result)
         {

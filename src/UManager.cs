@@ -91,7 +91,7 @@ public static class UManager
             {
                 new PropItemData{m_colors = new int[1]{40}, m_isTeamColor = new bool[1]}, new PropItemData(), new PropItemData()
             };
-            unit.UnitBase = Loader.CleaNBase;
+            unit.UnitBase = Loader.ChestGuyBase;
             unit.voiceBundle = db.GetVoiceBundle(new DatabaseID(-1, 438889502));
             unit.VoicePitch = 1.1739f;
             typeof(UnitBlueprint).GetField("vocalPathData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)

@@ -15,7 +15,7 @@ namespace OBNETO.Tests
             Host.Load();
 
             Assert.Contains("Loaded com.drarotra.IU Successfully", Host.Log);
-            Assert.Same(Loader.CleaNBase, Host.Table("m_unitBases")[new DatabaseID(551721487, -2)]);
+            Assert.Same(Loader.ChestGuyBase, Host.Table("m_unitBases")[new DatabaseID(551721487, -2)]);
             Assert.Same(Loader.Flamethrower, Host.Table("m_weapons")[new DatabaseID(820019871, -2)]);
             Assert.Same(UManager.weapon, Host.Table("m_weapons")[new DatabaseID(485513112, -2)]);
             Assert.Contains(Loader.JKHat, Host.Table("m_characterProps").Values);

@@ -52,7 +52,7 @@ namespace OBNETO.Tests
             Host.Scene();
             var bp = Host.Blueprint("Chest Dude");
             Assert.Equal(4000u, bp.GetUnitCost(true));
-            Assert.Same(Loader.CleaNBase, bp.UnitBase);
+            Assert.Same(Loader.ChestGuyBase, bp.UnitBase);
             Assert.Equal(0f, bp.movementSpeedMuiltiplier);
             var chest = Host.Spawn("Chest Dude", Team.Red);
             var enemy = Host.Spawn(Knight, Team.Blue, 0, 10);
