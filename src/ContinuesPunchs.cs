@@ -42,7 +42,6 @@ namespace OBNETO
                         {
                             GameObject hand = Instantiate(punch, transform);
                             hand.transform.localPosition = punch.transform.localPosition;
-                            Transform tr = hand.transform.Find("TabsUnit.002");
                             // Subtracting a negative value moves each hand forward by a random 0
                             // to 4.5 units.
                             hand.transform.localPosition -= hand.transform.forward * -4.5f * (UnityEngine.Random.Range(0f, 100f) / 100f);
@@ -92,7 +91,7 @@ namespace OBNETO
         private void StopSound()
         {
             try { Destroy(gameObject.GetComponent<AudioSource>()); }
-            catch (System.SystemException e) { }
+            catch (System.SystemException) { }
         }
 
         private void FixedUpdate()
@@ -133,7 +132,7 @@ namespace OBNETO
                 }
                 unit.data.mainRig.AddForce(unit.data.mainRig.transform.forward * -60f, ForceMode.Impulse);
             }
-            catch (System.Exception e) { }
+            catch (System.Exception) { }
         }
     }
 }

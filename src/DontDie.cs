@@ -30,10 +30,8 @@ namespace OBNETO
 
             // The victory label and subtitle are private fields, read through reflection; a
             // renamed field makes GetField return null and this throws.
-            object field = typeof(VerticalCurtainController).GetField("m_topText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(__instance);
-            object field3 = typeof(VerticalCurtainController).GetField("m_topSubText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(__instance);
-            LocalizeText localizeText = (LocalizeText)field;
-            TMPro.TMP_Text TMPtext = (TMPro.TMP_Text)field3;
+            LocalizeText localizeText = (LocalizeText)typeof(VerticalCurtainController).GetField("m_topText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(__instance);
+            TMPro.TMP_Text TMPtext = (TMPro.TMP_Text)typeof(VerticalCurtainController).GetField("m_topSubText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(__instance);
             // Red won, but a Blue unit with Immortality still exists, so the result is overridden.
             if (localizeText.LocaleID == "LABEL_RED_VICTORY")
             {
@@ -97,8 +95,7 @@ namespace OBNETO
         // the prefix, a StartTimeScaleForTime is made only if none exists yet.
         static void Postfix(VerticalCurtainController __instance)
         {
-            object field = typeof(VerticalCurtainController).GetField("m_topText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(__instance);
-            LocalizeText localizeText = (LocalizeText)field;
+            LocalizeText localizeText = (LocalizeText)typeof(VerticalCurtainController).GetField("m_topText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(__instance);
             if (localizeText.LocaleID == "LABEL_RED_VICTORY")
             {
                 foreach (Immortality I in UnityEngine.Object.FindObjectsOfType<Immortality>())

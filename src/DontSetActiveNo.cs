@@ -17,7 +17,7 @@ namespace OBNETO
 		{
 			// Any object whose root holds an Immortality component ignores SetActive calls,
 			// whether activating or deactivating.
-			if ((bool)__instance.transform.root.GetComponentInChildren<Immortality>())
+			if (__instance.transform.root.GetComponentInChildren<Immortality>())
 			{
 				return false;
 			}

@@ -12,7 +12,6 @@ namespace OBNETO
 	{
 		private void Awake()
 		{
-			GameModeService service = ServiceLocator.GetService<GameModeService>();
 			this.transform.root.GetComponentInChildren<Unit>().data.maxHealth = float.PositiveInfinity;
 			this.transform.root.GetComponentInChildren<Unit>().data.health = float.PositiveInfinity;
         }

@@ -135,7 +135,7 @@ namespace OBNETO
 			gameObject.transform.rotation = tr.rotation;
 			// The random spin of 0 to 720 degrees around the diagonal axis makes each slice effect
 			// look different.
-			gameObject.transform.RotateAround(tr.position, Vector3.one, (float)UnityEngine.Random.Range(0, 720));
+			gameObject.transform.RotateAround(tr.position, Vector3.one, UnityEngine.Random.Range(0, 720));
 			gameObject.GetComponent<CodeAnimation>()?.PlayIn();
 			RemoveAfterSeconds removeAfterSeconds = gameObject.AddComponent<RemoveAfterSeconds>();
 			removeAfterSeconds.seconds = 0.5f;
