@@ -18,7 +18,7 @@ namespace OBNETO
 		{
 			this.alreadydead = false;
 			this.unit = base.gameObject.GetComponent<Unit>();
-			this.childern = this.unit.gameObject.GetComponentsInChildren<Transform>();
+			this.children = this.unit.gameObject.GetComponentsInChildren<Transform>();
 			base.StartCoroutine(this.LaggyEvents());
 		}
 
@@ -134,7 +134,7 @@ namespace OBNETO
 
 		private Unit unit;
 
-		private Transform[] childern;
+		private Transform[] children;
 
 		public int iterations;
 

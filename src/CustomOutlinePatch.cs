@@ -18,9 +18,9 @@ class CustomOutlinePatch
         {
             // The highlighter is a private field of Unit, so it is read by name through
             // reflection; renaming that field breaks this line.
-            IHighlight val = (IHighlight)OtherLibrary.GetField<Unit>(__instance, "m_highlighter");
-            val.BeginHighlight();
-            val.SetHighlightColor(__instance.GetComponentInChildren<OBNETO.HighlightColor>().color);
+            IHighlight highlighter = (IHighlight)OtherLibrary.GetField<Unit>(__instance, "m_highlighter");
+            highlighter.BeginHighlight();
+            highlighter.SetHighlightColor(__instance.GetComponentInChildren<OBNETO.HighlightColor>().color);
         }
     }
 }

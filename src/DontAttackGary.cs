@@ -13,9 +13,9 @@ namespace OBNETO
 		static bool Prefix(WeaponHandler __instance, Vector3 position, Rigidbody targetRig, Vector3 forceDirection, WeaponHandler.ForceWeapon forceWeapon)
 		{
 			// While any Jotaro reports time stopped, no weapon in the scene may attack.
-			foreach (Jotaro F in Object.FindObjectsOfType<Jotaro>())
+			foreach (Jotaro jotaro in Object.FindObjectsOfType<Jotaro>())
 			{
-                if(F.IstimeStoped)
+                if(jotaro.IstimeStoped)
                 {
 					return false;
                 }

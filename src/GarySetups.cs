@@ -55,12 +55,12 @@ namespace OBNETO
         /// Explo particle systems and renames them. If any path in the hierarchy is missing, the
         /// Find chain throws.
         /// </summary>
-        public static async Task GaryFlames(GameObject weaopon1)
+        public static async Task GaryFlames(GameObject fireball)
         {
             await Task.Delay(50);
-            Transform ObjectTransform = weaopon1.transform.Find("ObjectTransform");
-            Transform LongName = ObjectTransform.Find("p_Fireball_1 Prefabs_VB(Clone)");
-            Transform Mid = LongName.Find("Mid");
+            Transform ObjectTransform = fireball.transform.Find("ObjectTransform");
+            Transform fireballParticles = ObjectTransform.Find("p_Fireball_1 Prefabs_VB(Clone)");
+            Transform Mid = fireballParticles.Find("Mid");
             Transform Fire_Idle = Mid.Find("Fire_Idle");
             Transform Fire_Trail = Mid.Find("Fire_Trail");
             Transform Fire_Explo = Mid.Find("Fire_Explo");

@@ -28,7 +28,7 @@ namespace OBNETO
         /// </summary>
         public void awake()
         {
-            base.StartCoroutine(this.SpawnStarPlatiunim());
+            base.StartCoroutine(this.SpawnStarPlatinum());
             base.StartCoroutine(this.loop2());
         }
 
@@ -40,7 +40,7 @@ namespace OBNETO
             yield break;
         }
 
-        private IEnumerator SpawnStarPlatiunim()
+        private IEnumerator SpawnStarPlatinum()
         {
             GameObject Starplatinum = UnityEngine.Object.Instantiate<GameObject>(Loader.StarPlatinum);
             // Waits until the main rig can be accessed, so positioning does not throw while the

@@ -17,10 +17,10 @@ namespace OBNETO
 		/// </summary>
 		private void Awake()
 		{
-			var aaaa = DM.ContentDatabase.Instance().LandfallContentDatabase;
-			if (transform.root.GetComponent<Unit>() && aaaa != null)
+			var contentDatabase = DM.ContentDatabase.Instance().LandfallContentDatabase;
+			if (transform.root.GetComponent<Unit>() && contentDatabase != null)
 			{
-				GameObject[] arr = aaaa.GetCombatMoves().ToArray();
+				GameObject[] arr = contentDatabase.GetCombatMoves().ToArray();
 				// Range(int, int) excludes the upper bound, so any index of arr can be picked; an
 				// empty list makes arr[0] throw.
 				Instantiate(arr[UnityEngine.Random.Range(0, arr.Length)], transform.root);

@@ -17,16 +17,16 @@ namespace OBNETO
 		{
 			if (SceneManager.GetActiveScene().name == "02_Lvl2_Farmer_VC")
 			{
-				GameObject forcefielder = UnityEngine.Object.Instantiate(Loader.UnlockDeforester);
-				forcefielder.transform.position = new Vector3(-11f, 1.8f, 23f);
+				GameObject deforesterUnlock = UnityEngine.Object.Instantiate(Loader.UnlockDeforester);
+				deforesterUnlock.transform.position = new Vector3(-11f, 1.8f, 23f);
 				// Halves the prefab's own scale rather than setting an absolute one.
-				forcefielder.transform.localScale *= 0.5f;
+				deforesterUnlock.transform.localScale *= 0.5f;
 			}
 			if (SceneManager.GetActiveScene().name == "03_Lvl2_Ancient_VC")
 			{
-				GameObject Melter = UnityEngine.Object.Instantiate(Loader.UnlockChestDude);
-				Melter.transform.position = new Vector3(5.05f, 13.95f, 27.95f);
-				Melter.transform.localScale /= 4;
+				GameObject chestDudeUnlock = UnityEngine.Object.Instantiate(Loader.UnlockChestDude);
+				chestDudeUnlock.transform.position = new Vector3(5.05f, 13.95f, 27.95f);
+				chestDudeUnlock.transform.localScale /= 4;
 			}
 
 			if (SceneManager.GetActiveScene().name == "05_Sandbox_Medieval_VC")

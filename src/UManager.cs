@@ -321,13 +321,13 @@ public static class UManager
             // The rage task is added to the game mode's private enter-battle sequencer, so it
             // starts when the battle begins rather than when the unit spawns.
             TaskSequencer enterBattleSequencer = (TaskSequencer)typeof(BaseGameMode).GetField("m_enterBattleStateSequencer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(service.CurrentGameMode);
-            IEnumerator gag()
+            IEnumerator startRageTask()
             {
                 startRage();
                 yield return null;
             }
 
-            enterBattleSequencer.AddTask(new TaskSequence(gag));
+            enterBattleSequencer.AddTask(new TaskSequence(startRageTask));
             SkinnedMeshRenderer[] renderers = unit.gameObject.transform.Find("Rigidbodies").Find("Mesh").Find("Armature").GetComponentsInChildren<SkinnedMeshRenderer>();
             for (int i = 0; i < renderers.Length; i++)
             {
