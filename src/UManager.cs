@@ -417,9 +417,9 @@ public static class UManager
         com = "——————————Clothes——————————";
 
         com = "——————————Weapons——————————";
-        // doit must run before any blueprint edit that reads Loader.Flamethrower.
-        weapon = UManager.doit("Assets/TreeSword_1 Weapons_VB.prefab", 485513112, -2, 18000, true, "Small tree", true, "SmallTree_Weapons_VB", 1, 3);
-        Loader.Flamethrower = UManager.doit("Assets/Flame thrower.prefab", 820019871, -2, 0, false, "Flame Thrower", true, "Flame thrower", 0, 0);
+        // LoadWeapon must run before any blueprint edit that reads Loader.Flamethrower.
+        weapon = UManager.LoadWeapon("Assets/TreeSword_1 Weapons_VB.prefab", 485513112, -2, 18000, true, "Small tree", true, "SmallTree_Weapons_VB", 1, 3);
+        Loader.Flamethrower = UManager.LoadWeapon("Assets/Flame thrower.prefab", 820019871, -2, 0, false, "Flame Thrower", true, "Flame thrower", 0, 0);
 
 
 
@@ -464,7 +464,7 @@ public static class UManager
     /// Loads a weapon prefab, sets its entity and gear type, and may add it to the database's
     /// weapon table under the ID (iD, modid).
     /// </summary>
-    public static GameObject doit(string assetname, int iD, int modid, int curveforce, bool istree, string name, bool showineditor, string gameobjectname, float force, float range)
+    public static GameObject LoadWeapon(string assetname, int iD, int modid, int curveforce, bool istree, string name, bool showineditor, string gameobjectname, float force, float range)
     {
         var bundle = Loader.Bundle2.LoadAsset<GameObject>(assetname);
         bundle.name = gameobjectname;
@@ -507,11 +507,11 @@ public static class UManager
         }
         if (showineditor)
         {
-            var tedit = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_weapons", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ContentDatabase.Instance().LandfallContentDatabase);
+            var weapons = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_weapons", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ContentDatabase.Instance().LandfallContentDatabase);
             bundle.GetComponent<CharacterItem>().Entity.GUID = new DatabaseID(iD, modid);
             // Dictionary.Add throws if the same ID is registered twice, for example when Init runs
             // more than once.
-            tedit.Add(bundle.GetComponent<CharacterItem>().Entity.GUID, bundle);
+            weapons.Add(bundle.GetComponent<CharacterItem>().Entity.GUID, bundle);
         }
         return bundle;
     }
