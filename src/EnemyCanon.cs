@@ -113,35 +113,35 @@ namespace OBNETO
 				Destroy(this);
 			}
 			yield return new WaitForSeconds(0.125f);
-			GameObject Cube = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+			GameObject sphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
 			// Default primitive scale of 1 becomes 0.25.
-			Cube.transform.localScale /= 4;
-			Cube.transform.position = GetComponent<Unit>().data.head.transform.position + Vector3.up * 4f;
-			Cube.AddComponent<SlowProjectile>().OwnerUnit = GetComponent<Unit>();
-			Cube.AddComponent<DestroySelfWhenUnitDestroyed>().unit = GetComponent<Unit>();
-			Cube.AddComponent<Rigidbody>().useGravity = false;
+			sphere.transform.localScale /= 4;
+			sphere.transform.position = GetComponent<Unit>().data.head.transform.position + Vector3.up * 4f;
+			sphere.AddComponent<SlowProjectile>().OwnerUnit = GetComponent<Unit>();
+			sphere.AddComponent<DestroySelfWhenUnitDestroyed>().unit = GetComponent<Unit>();
+			sphere.AddComponent<Rigidbody>().useGravity = false;
 
 			// Range(0, 3) yields 0, 1 or 2, so exactly one colour branch runs.
 			int colorint = UnityEngine.Random.Range(0, 3);
 			if (colorint == 0)
 			{
-				Cube.GetComponent<MeshRenderer>().material = GarySetups.Fastmat(Color.green, false);
-				Cube.GetComponent<MeshRenderer>().material.EnableKeyword("__EMISSION");
+				sphere.GetComponent<MeshRenderer>().material = GarySetups.Fastmat(Color.green, false);
+				sphere.GetComponent<MeshRenderer>().material.EnableKeyword("__EMISSION");
 				// The emission colour is the base colour times intensity; at 25, green becomes (0,
 				// 25, 0) for a strong glow.
-				Cube.GetComponent<MeshRenderer>().material.SetColor("_EmissionColor", Color.green * intensity);
+				sphere.GetComponent<MeshRenderer>().material.SetColor("_EmissionColor", Color.green * intensity);
 			}
 			if (colorint == 1)
 			{
-				Cube.GetComponent<MeshRenderer>().material = GarySetups.Fastmat(Color.cyan, false);
-				Cube.GetComponent<MeshRenderer>().material.EnableKeyword("__EMISSION");
-				Cube.GetComponent<MeshRenderer>().material.SetColor("_EmissionColor", Color.cyan * intensity);
+				sphere.GetComponent<MeshRenderer>().material = GarySetups.Fastmat(Color.cyan, false);
+				sphere.GetComponent<MeshRenderer>().material.EnableKeyword("__EMISSION");
+				sphere.GetComponent<MeshRenderer>().material.SetColor("_EmissionColor", Color.cyan * intensity);
 			}
 			if (colorint == 2)
 			{
-				Cube.GetComponent<MeshRenderer>().material = GarySetups.Fastmat(Color.magenta, false);
-				Cube.GetComponent<MeshRenderer>().material.EnableKeyword("__EMISSION");
-				Cube.GetComponent<MeshRenderer>().material.SetColor("_EmissionColor", Color.magenta * intensity);
+				sphere.GetComponent<MeshRenderer>().material = GarySetups.Fastmat(Color.magenta, false);
+				sphere.GetComponent<MeshRenderer>().material.EnableKeyword("__EMISSION");
+				sphere.GetComponent<MeshRenderer>().material.SetColor("_EmissionColor", Color.magenta * intensity);
 			}
 
 			StartCoroutine(loop());
