@@ -56,8 +56,11 @@ namespace OBNETO
                 if (!this.me.data.targetData.Dead)
                 {
                     // The faster drain and the one swing belong to the old target.
-                    this.ismad = this.ismad && this.Target == this.me.data.targetData.unit;
-                    this.alreadydead = this.alreadydead && this.Target == this.me.data.targetData.unit;
+                    if (this.Target != this.me.data.targetData.unit)
+                    {
+                        this.ismad = false;
+                        this.alreadydead = false;
+                    }
                     this.Target = this.me.data.targetData.unit;
                 }
             }
