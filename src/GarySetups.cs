@@ -42,7 +42,7 @@ namespace OBNETO
             // Unity's renderer.materials returns a copy of the array, so the copy is filled and
             // then given back to the renderer.
             Material[] materials = p.materials;
-            foreach (Material material in p.materials)
+            foreach (Material material in materials)
             {
                 materials[num] = Fastmat(Color.black, false);
                 num++;
