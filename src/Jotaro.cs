@@ -93,8 +93,8 @@ namespace OBNETO
         private IEnumerator StopTime()
         {
             // Each unit's own multipliers are saved, so each gets its own values back.
-            Dictionary<Unit, float> oldfloat = new Dictionary<Unit, float>();
-            Dictionary<Unit, float> oldfloat2 = new Dictionary<Unit, float>();
+            Dictionary<Unit, float> oldStepMultipliers = new Dictionary<Unit, float>();
+            Dictionary<Unit, float> oldAnimationMultipliers = new Dictionary<Unit, float>();
             this.IstimeStoped = true;
             foreach (Unit unit in UnityEngine.Object.FindObjectsOfType<Unit>())
             {
@@ -103,9 +103,9 @@ namespace OBNETO
                     unit.FreezeBody();
                     try
                     {
-                        oldfloat[unit] = unit.GetComponentInChildren<StepHandler>().multiplier;
+                        oldStepMultipliers[unit] = unit.GetComponentInChildren<StepHandler>().multiplier;
                         unit.GetComponentInChildren<StepHandler>().multiplier = 0f;
-                        oldfloat2[unit] = unit.GetComponentInChildren<AnimationHandler>().multiplier;
+                        oldAnimationMultipliers[unit] = unit.GetComponentInChildren<AnimationHandler>().multiplier;
                         unit.GetComponentInChildren<AnimationHandler>().multiplier = 0f;
                     }
                     catch (Exception) { }
@@ -120,8 +120,8 @@ namespace OBNETO
                     try
                     {
                         unit.UnfreezeBody();
-                        unit.GetComponentInChildren<AnimationHandler>().multiplier = oldfloat2[unit];
-                        unit.GetComponentInChildren<StepHandler>().multiplier = oldfloat[unit];
+                        unit.GetComponentInChildren<AnimationHandler>().multiplier = oldAnimationMultipliers[unit];
+                        unit.GetComponentInChildren<StepHandler>().multiplier = oldStepMultipliers[unit];
                     }
                     catch (Exception) { }
                 }
